@@ -36,7 +36,7 @@ namespace SqlScripter.BusinessLogic
 			var sqlConnectionsFilename = EscapeName(server.Name) + ".SSISConections.tab";
 			OutputRuleResults(server, path, ruleResultsFilename);
 
-			using (var sqlConncetions = new StreamWriter(path + "\\" + sqlConnectionsFilename, false, System.Text.Encoding.UTF8, 8096))
+			using (var sqlConncetions = new StreamWriter(Path.Combine(path, sqlConnectionsFilename), false, System.Text.Encoding.UTF8, 8096))
 			{
 				sqlConncetions.WriteLine("Path\tPackage\tFound In Jobs\tJobs\tConnection Name\tProvider\tConnection String");
 				using (var swServer = new HtmlOutputWriter(path + "\\" + resultsFilename, "TemplatePageLight.htm", htmlTitle))

@@ -90,5 +90,6 @@ namespace SqlScripter.BusinessLogic
         public static string DiskName => "Disk Name";
         public static string DiskSizeGB => "Disk Size GB";
         public static string OtherFIlesGB => "Other FIles GB";
+        public static string ExecutableFiles => "Executable Files";
     }
 }

@@ -53,9 +53,8 @@ namespace SqlScripterReport
             var processed = 0;
             var total = report.Servers.Count;
 
-            while (report.Servers.Count > 0)
+            foreach (Server server in report.Servers)
             {
-                Server server = report.Servers[0];
 
                 processed++;
                 Console.WriteLine($"Processing: {processed:n0} of {total:n0}");

@@ -110,7 +110,6 @@ namespace SqlScripter.BusinessLogic
                 htmlReporte.GenerateServerReport(server, ServerRuleProcessor[server], server.Path);
 
                 ServerRuleProcessor.Remove(server);
-                Servers.Remove(server);
             }
         }
 
@@ -296,7 +295,7 @@ namespace SqlScripter.BusinessLogic
                 s => s.Info["ProcessorCount"], //"Processors", 
                 s => s.Info["ProcessorType"], //"Processor Type", 
                 s => s.Info["ServerCollation"], //"Server Collation",
-                s => s.Info["IsClustered"] == "False" ? 0 : 1, //"Is Clustered",
+                s => s.Info["IsClustered"] == "0" ? 0 : 1, //"Is Clustered",
                 s => s.Databases.Count(), //"Databases", 
                 s => s.Databases.Count(db => !SystemAndSampleDbNames.Contains(db.Value.Name)), //"User Databases", 
                 s => s.Databases.Values.Sum(db => AsLong(db.DatabaseInfo["Extended Stored Procedures"])), //"Extended SP", 

@@ -1,0 +1,6 @@
+CREATE PROCEDURE [dbo].[usp_Report]
+AS
+	SELECT o.Total AS Amount, o.Id
+	FROM Sales.dbo.Orders o
+	ORDER BY o.Amount
+GO

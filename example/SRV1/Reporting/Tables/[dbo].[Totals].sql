@@ -1,0 +1,5 @@
+CREATE TABLE [dbo].[Totals](
+	[OrderId] [int] NOT NULL,
+	[Total] [money] NOT NULL
+) ON [PRIMARY]
+GO
