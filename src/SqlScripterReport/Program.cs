@@ -55,7 +55,6 @@ namespace SqlScripterReport
 
             foreach (Server server in report.Servers)
             {
-
                 processed++;
                 Console.WriteLine($"Processing: {processed:n0} of {total:n0}");
 

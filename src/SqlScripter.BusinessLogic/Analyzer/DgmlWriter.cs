@@ -28,9 +28,11 @@ namespace SqlScripter.BusinessLogic.Analyzer
         public void GroupUnused(IEnumerable<string> databases)
         {
             var linked = new HashSet<string>(links.SelectMany(t => new[] { (string)t.Attribute("Source"), (string)t.Attribute("Target") }));
-            foreach (var db in databases.Where(t => !linked.Contains(t)).ToList())
-            {
+            var unused = databases.Where(t => !linked.Contains(t)).ToList();
+            if (unused.Count > 0)
                 nodes[UnusedDatabases] = new XElement(Dgml + "Node", new XAttribute("Id", UnusedDatabases), new XAttribute("Label", UnusedDatabases), new XAttribute("Group", "Expanded"));
+            foreach (var db in unused)
+            {
                 AddNode(db, db, "Database");
                 links.Add(new XElement(Dgml + "Link", new XAttribute("Source", UnusedDatabases), new XAttribute("Target", db), new XAttribute("Category", "Contains")));
             }
