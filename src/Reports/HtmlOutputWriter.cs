@@ -67,7 +67,7 @@ namespace SqlScripter.BusinessLogic
 			body.AppendLine("<table class='keyvalue'>");
 			foreach (var value in values)
 			{
-				body.AppendLine("<tr><th>" + Encode(value.Key) + "</th><td>" + Render(value.Value) + "</td></tr>");
+				body.AppendLine("<tr><th>" + Encode(value.Key) + "</th><td>" + value.ToHtml() + "</td></tr>");
 			}
 			body.AppendLine("</table>");
 		}

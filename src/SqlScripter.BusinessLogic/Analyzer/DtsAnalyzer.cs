@@ -34,12 +34,12 @@ namespace SqlScripter.BusinessLogic.Analyzer
             bool jetConnection = false;
             foreach (var text in strings)
             {
-                bool provider = DbProvider.IsMatch(text) || TextProvider.IsMatch(text) || JetProvider.IsMatch(text);
-                if (provider)
+                bool db = DbProvider.IsMatch(text), flatFile = TextProvider.IsMatch(text), jet = JetProvider.IsMatch(text);
+                if (db || flatFile || jet)
                 {
-                    jetConnection = JetProvider.IsMatch(text);
-                    package.DbConnections += DbProvider.IsMatch(text) ? 1 : 0;
-                    package.TextConnections += TextProvider.IsMatch(text) ? 1 : 0;
+                    jetConnection = jet;
+                    package.DbConnections += db ? 1 : 0;
+                    package.TextConnections += flatFile ? 1 : 0;
                     items.Add(new Tuple<string, string>("Connection", text));
                 }
                 else if (jetConnection && text.IndexOf("Excel", StringComparison.OrdinalIgnoreCase) != -1)
