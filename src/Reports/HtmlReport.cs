@@ -115,7 +115,7 @@ namespace SqlScripter.BusinessLogic
 			var distinctFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 			foreach (var path in keys)
 			{
-				var name = Path.GetFileNameWithoutExtension(path);;
+				var name = Path.GetFileNameWithoutExtension(path.Replace('\\', '/'));;
 				if (name.StartsWith("[") && name.EndsWith("]"))
 				{
 					name = name.Substring(1, name.Length - 2);
@@ -543,7 +543,7 @@ namespace SqlScripter.BusinessLogic
 
 				foreach (var connection in SSISConnections)
 				{
-					swSSISConnections.WriteLine(string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", Path.GetDirectoryName(originalName), Path.GetFileNameWithoutExtension(originalName), calledFromAgentJob, string.Join(", ", jobsFound), connection.Key, connection.Value.Replace("\n", " ").Replace("\r", " ")));
+					swSSISConnections.WriteLine(string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", Path.GetDirectoryName(originalName.Replace('\\', '/')).Replace('/', '\\'), Path.GetFileNameWithoutExtension(originalName.Replace('\\', '/')), calledFromAgentJob, string.Join(", ", jobsFound), connection.Key, connection.Value.Replace("\n", " ").Replace("\r", " ")));
 				}
 
 				swBatch.WriteValues(new[] { LocalizedText.Type, LocalizedText.Description, LocalizedText.Code }, ssisPackage.RuleResults, t => t.Severity.ToString(), t => new Bold(t.Description, t.Severity == RuleResult.ResultSeverity.MustChange), t => GenerateSnippet(t.Text, t.Position, t.HighlightText));

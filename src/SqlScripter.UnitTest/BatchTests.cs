@@ -31,9 +31,9 @@ namespace SqlScripter.UnitTest
             Assert.Contains("<tr><td>C:\\Scripts\\archive.bat</td><td><a href='#[SqlAgent]_Nightly Load'>Nightly Load</a></td></tr>", html);
             Assert.Contains("<td>C:\\ETL\\LoadSales.dtsx</td>", html);
 
-            var connections = run.Read("SRV1", "[HOST_SQL2012].SSISConections.tab").TrimEnd().Split('\n').Skip(1).Select(t => t.TrimEnd('\r').Split('\t').Skip(4)).ToList();
-            Assert.Equal(new[] { "SalesDb", "OLEDB", "Data Source=HOST\\SQL2012;Initial Catalog=Sales;Provider=SQLNCLI11.1;Integrated Security=SSPI;" }, connections[0]);
-            Assert.Equal(new[] { "SalesExport", "FLATFILE", "C:\\Export\\sales.csv" }, connections[1]);
+            var connections = run.Read("SRV1", "[HOST_SQL2012].SSISConections.tab").TrimEnd().Split('\n').Skip(1).Select(t => t.TrimEnd('\r').Split('\t')).ToList();
+            Assert.Equal(new[] { "C:\\ETL", "LoadSales", "True", "[Nightly Load].[Load sales package]", "SalesDb", "OLEDB", "Data Source=HOST\\SQL2012;Initial Catalog=Sales;Provider=SQLNCLI11.1;Integrated Security=SSPI;" }, connections[0]);
+            Assert.Equal(new[] { "C:\\ETL", "LoadSales", "True", "[Nightly Load].[Load sales package]", "SalesExport", "FLATFILE", "C:\\Export\\sales.csv" }, connections[1]);
 
             var summary = run.Read("SummaryServer.tab").Split('\n').Select(t => t.Split('\t')).ToList();
             var srv1 = summary.Single(t => t.Length > 1 && t[1] == "HOST\\SQL2012");
