@@ -610,9 +610,9 @@ namespace SqlScripter.BusinessLogic
 				foreach (var kvp in server.Databases)
 				{
 					ConsoleLogger.LogInfo("Generating Dependency Graph for " + server.Name + " Db " + kvp.Key);
-					prefix = kvp.Value.Path + "\\" + Path.GetFileNameWithoutExtension(trace) + ".";
-					traceAnalyzer.GenerateDependendyGraph(prefix + kvp.Key + ".full.dgml", kvp.Key, true, false);
-					traceAnalyzer.GenerateDependendyGraph(prefix + kvp.Key + ".dgml", kvp.Key, false, false);
+					string dbPrefix = kvp.Value.Path + "\\" + Path.GetFileNameWithoutExtension(trace) + ".";
+					traceAnalyzer.GenerateDependendyGraph(dbPrefix + kvp.Key + ".full.dgml", kvp.Key, true, false);
+					traceAnalyzer.GenerateDependendyGraph(dbPrefix + kvp.Key + ".dgml", kvp.Key, false, false);
 				}
 
 				ConsoleLogger.LogInfo("Generating Top Queries Report for " + server.Name);

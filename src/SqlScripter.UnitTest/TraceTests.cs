@@ -27,7 +27,7 @@ namespace SqlScripter.UnitTest
             Assert.Contains("Unused Databases>Reporting:Contains", Links(Graph("SRV1", "Server", "SqlTrace-1.GroupedUnusedDbs.dgml")));
             Assert.True(File.Exists(Path.Combine(ExampleRun.Instance.Folder, "SRV1", "Reporting", "SqlTrace-1.Reporting.full.dgml")));
 
-            var top = ExampleRun.Instance.Read("SRV1", "Sales", "SqlTrace-1.TopQueries.html");
+            var top = ExampleRun.Instance.Read("SRV1", "Server", "SqlTrace-1.TopQueries.html");
             Assert.True(top.IndexOf("usp_Dynamic") < top.IndexOf("usp_LoadOrders"));
 
             var dependencies = Links(Graph("SRV1", "[HOST_SQL2012].Dependency.dgml"));
