@@ -55,7 +55,7 @@ namespace SqlScripter.BusinessLogic
             {
                 return File.ReadAllText(MapPath(path));
             }
-            catch (IOException) when (!throwOnError)
+            catch (Exception e) when (!throwOnError && (e is IOException || e is UnauthorizedAccessException))
             {
                 return "";
             }

@@ -47,6 +47,7 @@ namespace SqlScripter.UnitTest
             Assert.Single(FolderManager.GetFiles(srv1 + @"\server", "sqltrace-*.TAB", SearchOption.TopDirectoryOnly));
             Assert.Empty(FolderManager.GetFiles(srv1 + @"\Missing", "*", SearchOption.AllDirectories));
             Assert.Equal("", FolderManager.ReadAllText(srv1 + @"\Missing.txt", false));
+            Assert.Equal("", FolderManager.ReadAllText(srv1 + @"\Server", false));
             Assert.Throws<FileNotFoundException>(() => FolderManager.ReadAllText(srv1 + @"\Missing.txt"));
         }
 
