@@ -36,9 +36,9 @@ namespace SqlScripter.BusinessLogic
 			var sqlConnectionsFilename = EscapeName(server.Name) + ".SSISConections.tab";
 			OutputRuleResults(server, path, ruleResultsFilename);
 
-			using (var sqlConncetions = new StreamWriter(Path.Combine(path, sqlConnectionsFilename), false, System.Text.Encoding.UTF8, 8096))
+			using (var sqlConnections = new StreamWriter(Path.Combine(path, sqlConnectionsFilename), false, System.Text.Encoding.UTF8, 8096))
 			{
-				sqlConncetions.WriteLine("Path\tPackage\tFound In Jobs\tJobs\tConnection Name\tProvider\tConnection String");
+				sqlConnections.WriteLine("Path\tPackage\tFound In Jobs\tJobs\tConnection Name\tProvider\tConnection String");
 				using (var swServer = new HtmlOutputWriter(path + "\\" + resultsFilename, "TemplatePageLight.htm", htmlTitle))
 				{
 					using (var swBatch = new HtmlOutputWriter(path + "\\" + batchFilename, "TemplatePageLight.htm", htmlTitle))
@@ -77,12 +77,12 @@ namespace SqlScripter.BusinessLogic
 							ProcessFilenames(server, swServer, swBatch);
 
 							List<KeyValuePair<string, string>> agentJobsCommands = new List<KeyValuePair<string, string>>();
-							ProcessAgentjobs(server, ruleProcessor, batchFilename, swServer, swBatch, agentJobsCommands);
+							ProcessAgentJobs(server, ruleProcessor, batchFilename, swServer, swBatch, agentJobsCommands);
 							ProcessDts(server, ruleProcessor, batchFilename, swServer, swBatch);
-							ProcessSSIS(server, ruleProcessor, batchFilename, swServer, swBatch, sqlConncetions, agentJobsCommands);
+							ProcessSSIS(server, ruleProcessor, batchFilename, swServer, swBatch, sqlConnections, agentJobsCommands);
 
 							var traceAnalyzer = ProcessTraces(server, ruleProcessor);
-							ProccessDependencies(server, traceAnalyzer);
+							ProcessDependencies(server, traceAnalyzer);
 						}
 						catch (Exception ex)
 						{
@@ -124,10 +124,10 @@ namespace SqlScripter.BusinessLogic
 			}
 
 			var count = keys.Count();
-			var countInfo = distinctFiles.Count();
-			if (count == countInfo)
+			var distinctCount = distinctFiles.Count();
+			if (count == distinctCount)
 				return count.ToString("n0");
-			return string.Format("{0:n0} ({1:n0} unique)", count, countInfo);
+			return string.Format("{0:n0} ({1:n0} unique)", count, distinctCount);
 		}
 
 		private void WriteLinkedServerDetails(Server server, HtmlOutputWriter swServer)
@@ -142,8 +142,8 @@ namespace SqlScripter.BusinessLogic
 
 		private object GetLinkedServerInfo(string filename)
 		{
-			var path = FolderManager.ReadAllText(filename);
-			return path.Substring(0, path.IndexOf("\r\nGO\r\n") + 2).Substring(path.IndexOf("\r\n") + 2).Replace("                       ,@", "").Replace("location=NULL\r\n", "").Replace("provstr=NULL\r\n", "").Replace("catalog=NULL\r\n", "");
+			var script = FolderManager.ReadAllText(filename);
+			return script.Substring(0, script.IndexOf("\r\nGO\r\n") + 2).Substring(script.IndexOf("\r\n") + 2).Replace("                       ,@", "").Replace("location=NULL\r\n", "").Replace("provstr=NULL\r\n", "").Replace("catalog=NULL\r\n", "");
 		}
 
 		private void WriteNonDefaultConfig(Server server, HtmlOutputWriter swServer)
@@ -152,12 +152,12 @@ namespace SqlScripter.BusinessLogic
 			swServer.WriteValues(new[] { LocalizedText.Configuration, LocalizedText.Value }, FilterServerSetting(server.Config), t => t.Key, t => t.Value);
 		}
 
-		private void WriteInterestingObjects(string path, HtmlOutputWriter swServer, Database db, bool headerWriten)
+		private void WriteInterestingObjects(string path, HtmlOutputWriter swServer, Database db, bool headerWritten)
 		{
 			var results = db.RuleResults.OrderBy(t => t.ObjectName);
 			if (results.Count() > 0)
 			{
-				if (headerWriten)
+				if (headerWritten)
 				{
 					swServer.WriteSubTitle3(string.Format(LocalizedText.InterestingObjects, db.Name));
 				}
@@ -236,25 +236,25 @@ namespace SqlScripter.BusinessLogic
 					  .OrderBy(s => s.Key).Select(s => s.Key).ToList();
 			ruleNames.Insert(0, LocalizedText.Db);
 
-			var rulesToPint = new HtmlOutputWriter.ValueFormater<Database>[ruleNames.Count];
-			rulesToPint[0] = db => new TooltipInfo(new Bold(db.Name, Options(db).Length > 0), Options(db) + " Compatibility " + VersionHelper.FormatSqlVersion(AsLong(db.DatabaseInfo["Compatibility Level"])) + " " + db.DatabaseInfo["Collation"] + " (dbid=" + db.DbId + ")", db.Name);
+			var rulesToPrint = new HtmlOutputWriter.ValueFormater<Database>[ruleNames.Count];
+			rulesToPrint[0] = db => new TooltipInfo(new Bold(db.Name, Options(db).Length > 0), Options(db) + " Compatibility " + VersionHelper.FormatSqlVersion(AsLong(db.DatabaseInfo["Compatibility Level"])) + " " + db.DatabaseInfo["Collation"] + " (dbid=" + db.DbId + ")", db.Name);
 
 			for (int i = 1; i < ruleNames.Count; i++)
 			{
 				string ruleName = ruleNames[i];
-				rulesToPint[i] = db =>
+				rulesToPrint[i] = db =>
 				{
 					var infoCount = GetRuleCount(db, ruleName, RuleResult.ResultSeverity.Info);
 					var warningCount = GetRuleCount(db, ruleName, RuleResult.ResultSeverity.Warning);
-					var mustChageCount = GetRuleCount(db, ruleName, RuleResult.ResultSeverity.MustChange);
+					var mustChangeCount = GetRuleCount(db, ruleName, RuleResult.ResultSeverity.MustChange);
 					var ruleErrorCount = GetRuleCount(db, ruleName, RuleResult.ResultSeverity.RuleError);
-					return new TooltipInfo(new NonZero(infoCount + warningCount + mustChageCount + ruleErrorCount),
+					return new TooltipInfo(new NonZero(infoCount + warningCount + mustChangeCount + ruleErrorCount),
 						ruleName + "\n" +
-						string.Format((infoCount > 0 ? "Info {0:n0}\n" : "") + (warningCount > 0 ? "Warning {1:n0}\n" : "") + (mustChageCount > 0 ? "Must Change {2:n0}\n" : "") + (ruleErrorCount > 0 ? "Rule Error {3:n0}" : ""), infoCount, warningCount, mustChageCount, ruleErrorCount), db.Name);
+						string.Format((infoCount > 0 ? "Info {0:n0}\n" : "") + (warningCount > 0 ? "Warning {1:n0}\n" : "") + (mustChangeCount > 0 ? "Must Change {2:n0}\n" : "") + (ruleErrorCount > 0 ? "Rule Error {3:n0}" : ""), infoCount, warningCount, mustChangeCount, ruleErrorCount), db.Name);
 				};
 				ruleNames[i] = StringHelper.FormatToTitle(ruleNames[i]);
 			}
-			swServer.WriteValues(ruleNames.ToArray(), dbs, rulesToPint);
+			swServer.WriteValues(ruleNames.ToArray(), dbs, rulesToPrint);
 		}
 
 		private void WriteDatabasesSummary(Server server, HtmlOutputWriter swServer, IOrderedEnumerable<Database> dbs)
@@ -481,11 +481,11 @@ namespace SqlScripter.BusinessLogic
 				List<KeyValuePair<string, string>> ssisPackageCommands = new List<KeyValuePair<string, string>>();
 				List<KeyValuePair<string, string>> ssisPackageViewSource = new List<KeyValuePair<string, string>>();
 				List<KeyValuePair<string, string>> ssisPackageProcedures = new List<KeyValuePair<string, string>>();
-				List<KeyValuePair<string, string>> SSISConnections = new List<KeyValuePair<string, string>>();
+				List<KeyValuePair<string, string>> ssisConnections = new List<KeyValuePair<string, string>>();
 
-				var i1 = ssisPackage.FileName.IndexOf("\\Server\\SSIS\\");
-				var originalName = ssisPackage.FileName.Substring(i1 + 13, 1) + ":\\" + ssisPackage.FileName.Substring(i1 + 15);
-				string ssisPackageHtml = ssisAnalyzer.GenerateSSISSummary(ssisPackage.FileName, ssisPackageCommands, ssisPackageViewSource, ssisPackageProcedures, SSISConnections, ssisPackage);
+				var ssisFolderIndex = ssisPackage.FileName.IndexOf("\\Server\\SSIS\\");
+				var originalName = ssisPackage.FileName.Substring(ssisFolderIndex + 13, 1) + ":\\" + ssisPackage.FileName.Substring(ssisFolderIndex + 15);
+				string ssisPackageHtml = ssisAnalyzer.GenerateSSISSummary(ssisPackage.FileName, ssisPackageCommands, ssisPackageViewSource, ssisPackageProcedures, ssisConnections, ssisPackage);
 
 				foreach (var sql in ssisPackageCommands)
 				{
@@ -541,7 +541,7 @@ namespace SqlScripter.BusinessLogic
 					swBatch.WriteValues(new[] { LocalizedText.AgentJobs }, jobsFound, t => new TooltipInfo(t, t, "[SqlAgent]_" + t.Substring(1, t.IndexOf("].[") - 1)));
 				}
 
-				foreach (var connection in SSISConnections)
+				foreach (var connection in ssisConnections)
 				{
 					swSSISConnections.WriteLine(string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", Path.GetDirectoryName(originalName.Replace('\\', '/')).Replace('/', '\\'), Path.GetFileNameWithoutExtension(originalName.Replace('\\', '/')), calledFromAgentJob, string.Join(", ", jobsFound), connection.Key, connection.Value.Replace("\n", " ").Replace("\r", " ")));
 				}
@@ -552,7 +552,7 @@ namespace SqlScripter.BusinessLogic
 			swServer.WriteValues(new[] { LocalizedText.SSISName, LocalizedText.RuleName }, ruleNames, t => new FileLink(batchFilename + "#[SSIS]_" + t.Item1, t.Item1), t => t.Item2);
 		}
 
-		private void ProcessAgentjobs(Server server, RuleProcessor ruleProcessor, string batchFilename, HtmlOutputWriter swServer, HtmlOutputWriter swBatch, List<KeyValuePair<string, string>> commands)
+		private void ProcessAgentJobs(Server server, RuleProcessor ruleProcessor, string batchFilename, HtmlOutputWriter swServer, HtmlOutputWriter swBatch, List<KeyValuePair<string, string>> commands)
 		{
 			swServer.WriteSubTitle(LocalizedText.AgentJobs, "AgentJobs");
 			swBatch.WriteSubTitle(LocalizedText.AgentJobs, "AgentJobs");
@@ -561,9 +561,9 @@ namespace SqlScripter.BusinessLogic
 			{
 				List<RuleResult> ruleResults = new List<RuleResult>();
 				List<KeyValuePair<string, string>> sourceCodeList = new List<KeyValuePair<string, string>>();
-				List<Tuple<string, string>> refencedTables = new List<Tuple<string, string>>();
+				List<Tuple<string, string>> referencedTables = new List<Tuple<string, string>>();
 
-				string agentJobHtml = agentJobAnalyzer.GenerateAgentJobSummary(agentJob.Value, sourceCodeList, refencedTables, commands);
+				string agentJobHtml = agentJobAnalyzer.GenerateAgentJobSummary(agentJob.Value, sourceCodeList, referencedTables, commands);
 				foreach (KeyValuePair<string, string> sourceCode in sourceCodeList)
 				{
 					var sqlCode = new SqlCode(sourceCode.Value, null, null)
@@ -578,7 +578,7 @@ namespace SqlScripter.BusinessLogic
 					ruleProcessor.EvalRules(sqlCode);
 				}
 
-				agentJobSummaries.Add(new Tuple<string, string, string>(agentJob.Key, string.Join("\n", refencedTables.Select(t => string.Format("{0} ({1})", t.Item1, t.Item2))), string.Join("\n", ruleResults.Select(t => t.RuleName).Distinct())));
+				agentJobSummaries.Add(new Tuple<string, string, string>(agentJob.Key, string.Join("\n", referencedTables.Select(t => string.Format("{0} ({1})", t.Item1, t.Item2))), string.Join("\n", ruleResults.Select(t => t.RuleName).Distinct())));
 
 				swBatch.WriteSubTitle2(agentJob.Key, "[SqlAgent]_" + agentJob.Key);
 				swBatch.WriteValues(new[] { LocalizedText.Type, LocalizedText.Description, LocalizedText.Code }, ruleResults, t => t.Severity.ToString(), t => new Bold(t.Description, t.Severity == RuleResult.ResultSeverity.MustChange), t => GenerateSnippet(t.Text, t.Position, t.HighlightText));
@@ -622,7 +622,7 @@ namespace SqlScripter.BusinessLogic
 			return traceAnalyzer;
 		}
 
-		private void ProccessDependencies(Server server, TraceAnalyzer traceAnalyzer)
+		private void ProcessDependencies(Server server, TraceAnalyzer traceAnalyzer)
 		{
 			var analyzer = new CrossDatabaseCallsAnalyzer();
 			analyzer.GenerateDependendyFiles(server, "[" + PathHelper.GetSafeFileName(server.Name) + "].Dependency", null, true, traceAnalyzer, false);
@@ -725,12 +725,12 @@ namespace SqlScripter.BusinessLogic
 			return dictionary.Where(t => !defaultConfigurationValues.Contains(t.Key + "\t" + t.Value));
 		}
 
-		public EnhancedDataCell GenerateSnippet(string text, int pos, params string[] hightlightText)
+		public EnhancedDataCell GenerateSnippet(string text, int pos, params string[] highlightText)
 		{
-			return GenerateSnippet(text, pos, 80, hightlightText);
+			return GenerateSnippet(text, pos, 80, highlightText);
 		}
 
-		public EnhancedDataCell GenerateSnippet(string text, int pos, int maxLength, params string[] hightlightText)
+		public EnhancedDataCell GenerateSnippet(string text, int pos, int maxLength, params string[] highlightText)
 		{
 			pos = Math.Max(text.LastIndexOfAny(new char[] { '\n', '\r' }, pos) + 1, pos - maxLength / 2);
 			string snippet = text.Substring(pos, Math.Min(text.Length - pos, maxLength)).Trim();
@@ -739,7 +739,7 @@ namespace SqlScripter.BusinessLogic
 			{
 				snippet = snippet.Substring(0, sizeLimit) + "";
 			}
-			return new HighlightedText(snippet, hightlightText);
+			return new HighlightedText(snippet, highlightText);
 		}
 
 		string TitleCaps(string text)
