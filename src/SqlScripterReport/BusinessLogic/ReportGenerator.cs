@@ -57,13 +57,13 @@ namespace SqlScripter.BusinessLogic
                         var warnings = from rules in db.RuleResults where rules.Severity == RuleResult.ResultSeverity.Warning group rules by rules.RuleName into s orderby s.Key ascending select s;
                         var errors = from rules in db.RuleResults where rules.Severity == RuleResult.ResultSeverity.Error group rules by rules.RuleName into s orderby s.Key ascending select s;
 
-                        bool writed = false;
+                        bool written = false;
 
                         foreach (var message in messages)
                         {
                             if (message.Count() > 0)
                             {
-                                writed = true;
+                                written = true;
                                 ConsoleLogger.LogInfo("   " + (server.Name + " " + db.Name).PadRight(60) + "   " + message.Key.PadRight(30) + ": " + message.Count().ToString("n0").PadLeft(5));
                             }
                         }
@@ -72,7 +72,7 @@ namespace SqlScripter.BusinessLogic
                         {
                             if (warning.Count() > 0)
                             {
-                                writed = true;
+                                written = true;
                                 ConsoleLogger.LogWarning("   " + (server.Name + " " + db.Name).PadRight(60) + "   " + warning.Key.PadRight(30) + ": " + warning.Count().ToString("n0").PadLeft(5));
                             }
                         }
@@ -81,12 +81,12 @@ namespace SqlScripter.BusinessLogic
                         {
                             if (error.Count() > 0)
                             {
-                                writed = true;
+                                written = true;
                                 ConsoleLogger.LogError("   " + (server.Name + " " + db.Name).PadRight(60) + "   " + error.Key.PadRight(30) + ": " + error.Count().ToString("n0").PadLeft(5));
                             }
                         }
 
-                        if (writed == false)
+                        if (written == false)
                         {
                             ConsoleLogger.LogInfo("   " + (server.Name + " " + db.Name).PadRight(60) + "   OK");
                         }
@@ -102,12 +102,12 @@ namespace SqlScripter.BusinessLogic
             ConsoleLogger.LogInfo("");
             ConsoleLogger.LogInfo("Generating Reports");
 
-            var htmlReporte = new HtmlReport();
-            htmlReporte.LoadConfig(".");
+            var htmlReport = new HtmlReport();
+            htmlReport.LoadConfig(".");
             
             foreach (Server server in serverList.ToList())
             {
-                htmlReporte.GenerateServerReport(server, ServerRuleProcessor[server], server.Path);
+                htmlReport.GenerateServerReport(server, ServerRuleProcessor[server], server.Path);
 
                 ServerRuleProcessor.Remove(server);
             }
@@ -123,8 +123,7 @@ namespace SqlScripter.BusinessLogic
                 foreach (char separator in separators) dbNames.Add(new KeyValuePair<string, string>(separator + db.Name.ToUpperInvariant() + ".", db.Name));
             }
 
-            var crossDbSearcher = Searcher<KeyValuePair<string, string>>.CreateCaseSensitive(dbNames, (KeyValuePair<string, string> t) => t.Key);
-            return crossDbSearcher;
+            return Searcher<KeyValuePair<string, string>>.CreateCaseSensitive(dbNames, (KeyValuePair<string, string> t) => t.Key);
         }
 
         private void InspectDatabaseCode(RuleProcessor ruleProcessor, Database db, Searcher<KeyValuePair<string, string>> crossDbSearcher, bool skipRuleEvaluation)
@@ -132,7 +131,7 @@ namespace SqlScripter.BusinessLogic
             db.RuleResults = new List<RuleResult>();
 
 
-            int baseDirLength = Path.GetDirectoryName(db.Path).Length; ;
+            int baseDirLength = Path.GetDirectoryName(db.Path).Length;
             var scriptList = FolderManager.GetFiles(db.Path, "[*.sql", SearchOption.AllDirectories);
             int currentFile = 0;
             int totalFile = scriptList.Length;
@@ -145,16 +144,15 @@ namespace SqlScripter.BusinessLogic
                     ConsoleLogger.LogInfo("   " + db.Server.Name + " " + db.Name + " (" + currentFile.ToString("n0") + "/" + totalFile.ToString("n0") + ")");
                 }
 
-                var isolatedScript = script;
                 if (script.EndsWith("].sql", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    var sqlCode = new SqlCode(FolderManager.ReadAllText(isolatedScript, false), null, null)
+                    var sqlCode = new SqlCode(FolderManager.ReadAllText(script, false), null, null)
                     {
-                        Path = isolatedScript.Substring(baseDirLength + 1),
+                        Path = script.Substring(baseDirLength + 1),
                         ServerName = db.Server.Name,
                         DbName = db.Name,
-                        ObjectType = PathHelper.GetObjectType(isolatedScript),
-                        ObjectName = System.IO.Path.GetFileNameWithoutExtension(isolatedScript),
+                        ObjectType = PathHelper.GetObjectType(script),
+                        ObjectName = System.IO.Path.GetFileNameWithoutExtension(script),
                         RuleResults = db.RuleResults,
                     };
 
@@ -260,15 +258,15 @@ namespace SqlScripter.BusinessLogic
             db.DatabaseInfo["Views"] = db.Views.ToString(System.Globalization.CultureInfo.InvariantCulture);
             db.DatabaseInfo["Triggers"] = db.Triggers.ToString(System.Globalization.CultureInfo.InvariantCulture);
             db.DatabaseInfo["Extended Stored Procedures"] = db.ExtendedStoredProcedures.Count().ToString(System.Globalization.CultureInfo.InvariantCulture);
-            foreach (var conflictingStoreProcedure in db.ExtendedStoredProcedures)
+            foreach (var extendedStoredProcedure in db.ExtendedStoredProcedures)
             {
-                SqlCode sqlCode = new SqlCode(conflictingStoreProcedure.GetString("Dll"), null, null)
+                SqlCode sqlCode = new SqlCode(extendedStoredProcedure.GetString("Dll"), null, null)
                 {
                     Path = System.IO.Path.GetFileName(db.Path) + @"\ExtendedStoredProcedures.tsv",
                     ServerName = db.Server.Name,
                     DbName = db.Name,
                     ObjectType = SqlObjectType.ExtendedStoredProcedure,
-                    ObjectName = conflictingStoreProcedure.GetString("Name"),
+                    ObjectName = extendedStoredProcedure.GetString("Name"),
                     RuleResults = db.RuleResults,
                 };
 
