@@ -260,7 +260,7 @@ namespace SqlScripter.BusinessLogic
 		private void WriteDatabasesSummary(Server server, HtmlOutputWriter swServer, IOrderedEnumerable<Database> dbs)
 		{
 			swServer.WriteValues
-			(new[] { LocalizedText.Db, LocalizedText.Compatibility, LocalizedText.DataFileSizeMB, LocalizedText.DataMB, LocalizedText.Rows, LocalizedText.Tables, LocalizedText.TablesGreatterThan500MBBlobs, LocalizedText.StoredProceduresFunctionsAndView, LocalizedText.NonAnsi_StoredProcedures, LocalizedText.XP_CmdShellStoredProcedures, LocalizedText.OA_StoredProcedures, LocalizedText.OpenRowset_StoredProcedures, LocalizedText.Extended_StoredProcedures, LocalizedText.Encrypted_StoredProcedures },
+			(new[] { LocalizedText.Db, LocalizedText.Compatibility, LocalizedText.DataFileSizeMB, LocalizedText.DataMB, LocalizedText.Rows, LocalizedText.Tables, LocalizedText.TablesGreaterThan500MBBlobs, LocalizedText.StoredProceduresFunctionsAndView, LocalizedText.NonAnsi_StoredProcedures, LocalizedText.XP_CmdShellStoredProcedures, LocalizedText.OA_StoredProcedures, LocalizedText.OpenRowset_StoredProcedures, LocalizedText.Extended_StoredProcedures, LocalizedText.Encrypted_StoredProcedures },
 			dbs,
 			db => new TooltipInfo(new Bold(db.Name, Options(db).Length > 0), Options(db) + " " + db.DatabaseInfo["Collation"] + " (dbid=" + db.DbId + ")", db.Name),
 			db => new Bold(VersionHelper.FormatSqlVersion(AsLong(db.DatabaseInfo["Compatibility Level"])), server.Readme["SQL Version"] != db.DatabaseInfo["Compatibility Level"]),
@@ -283,7 +283,7 @@ namespace SqlScripter.BusinessLogic
 		{
 			try
 			{
-				swServer.WriteValues(new[] { LocalizedText.DiskName, LocalizedText.DiskSizeGB, LocalizedText.FreeSpaceGB, LocalizedText.DataFileSizeGB, LocalizedText.LogFileSizeGB, LocalizedText.OtherFIlesGB },
+				swServer.WriteValues(new[] { LocalizedText.DiskName, LocalizedText.DiskSizeGB, LocalizedText.FreeSpaceGB, LocalizedText.DataFileSizeGB, LocalizedText.LogFileSizeGB, LocalizedText.OtherFilesGB },
 				server.Disks,
 				t => t.GetString("Disk Name") + " " + (t.Dataset.Fields.ContainsKey("Label") ? t.GetString("Label") : ""),
 				t => (int)(t.GetDouble("Size MB") / 1024),

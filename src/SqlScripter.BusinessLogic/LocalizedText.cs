@@ -32,8 +32,8 @@ namespace SqlScripter.BusinessLogic
         public static string Extended_StoredProcedures => "Extended SP";
         public static string Encrypted_StoredProcedures => "Encrypted SP";
         public static string Tables => "Tables";
-        public static string TablesGreatterThan500MB => "Tables >500MB";
-        public static string TablesGreatterThan500MBBlobs => "Tables >500MB with Blobs";
+        public static string TablesGreaterThan500MB => "Tables >500MB";
+        public static string TablesGreaterThan500MBBlobs => "Tables >500MB with Blobs";
         public static string NotAnalyzed => "Not Analyzed";
         public static string NonDefaultServerConfiguration => "Non Default Server Configuration";
         public static string Configuration => "Configuration";
@@ -52,7 +52,7 @@ namespace SqlScripter.BusinessLogic
         public static string TopTablesBySize => "Top Tables by Size ({1:n0} MB of data and {2:n0} MB in files)";
         public static string InterestingObjects => "Interesting Objects in {0}";
         public static string ObjectName => "Object Name";
-        public static string Notaccessible => "Not accessible";
+        public static string NotAccessible => "Not accessible";
         public static string NoBackup => "Without backup";
         public static string Inventory => "Inventory";
         public static string Versions => "Versions";
@@ -89,7 +89,7 @@ namespace SqlScripter.BusinessLogic
         public static string EncryptedDtsPackage => "Encrypted DTS Package";
         public static string DiskName => "Disk Name";
         public static string DiskSizeGB => "Disk Size GB";
-        public static string OtherFIlesGB => "Other FIles GB";
+        public static string OtherFilesGB => "Other FIles GB";
         public static string ExecutableFiles => "Executable Files";
     }
 }
