@@ -604,15 +604,15 @@ namespace SqlScripter.BusinessLogic
 				traceAnalyzer.ReadProcessedTraceFile(trace);
 
 				ConsoleLogger.LogInfo("Generating Dependency Graph for " + server.Name);
-				traceAnalyzer.GenerateDependendyGraph(prefix + "dgml", null, true, false);
-				traceAnalyzer.GenerateDependendyGraph(prefix + "GroupedUnusedDbs.dgml", null, true, true);
+				traceAnalyzer.GenerateDependencyGraph(prefix + "dgml", null, true, false);
+				traceAnalyzer.GenerateDependencyGraph(prefix + "GroupedUnusedDbs.dgml", null, true, true);
 
 				foreach (var kvp in server.Databases)
 				{
 					ConsoleLogger.LogInfo("Generating Dependency Graph for " + server.Name + " Db " + kvp.Key);
 					string dbPrefix = kvp.Value.Path + "\\" + Path.GetFileNameWithoutExtension(trace) + ".";
-					traceAnalyzer.GenerateDependendyGraph(dbPrefix + kvp.Key + ".full.dgml", kvp.Key, true, false);
-					traceAnalyzer.GenerateDependendyGraph(dbPrefix + kvp.Key + ".dgml", kvp.Key, false, false);
+					traceAnalyzer.GenerateDependencyGraph(dbPrefix + kvp.Key + ".full.dgml", kvp.Key, true, false);
+					traceAnalyzer.GenerateDependencyGraph(dbPrefix + kvp.Key + ".dgml", kvp.Key, false, false);
 				}
 
 				ConsoleLogger.LogInfo("Generating Top Queries Report for " + server.Name);
@@ -625,7 +625,7 @@ namespace SqlScripter.BusinessLogic
 		private void ProcessDependencies(Server server, TraceAnalyzer traceAnalyzer)
 		{
 			var analyzer = new CrossDatabaseCallsAnalyzer();
-			analyzer.GenerateDependendyFiles(server, "[" + PathHelper.GetSafeFileName(server.Name) + "].Dependency", null, true, traceAnalyzer, false);
+			analyzer.GenerateDependencyFiles(server, "[" + PathHelper.GetSafeFileName(server.Name) + "].Dependency", null, true, traceAnalyzer, false);
 		}
 
 		private IEnumerable<KeyValuePair<string, string>> FilterServerSetting(Dictionary<string, string> dictionary)

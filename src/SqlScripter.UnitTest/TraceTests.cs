@@ -39,7 +39,7 @@ namespace SqlScripter.UnitTest
         }
 
         [Fact]
-        public void GenerateDependendyGraph_OptionsChangeWhatIsDrawn()
+        public void GenerateDependencyGraph_OptionsChangeWhatIsDrawn()
         {
             var srv1 = ExampleRun.Instance.Srv1;
             var analyzer = new TraceAnalyzer(new TraceAnalisysConfig(new string[0]) { Server = srv1 });
@@ -47,7 +47,7 @@ namespace SqlScripter.UnitTest
             string[] Draw(string dbName, bool full, bool group)
             {
                 var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "g.dgml");
-                analyzer.GenerateDependendyGraph(file, dbName, full, group);
+                analyzer.GenerateDependencyGraph(file, dbName, full, group);
                 return Links(XDocument.Load(file));
             }
 

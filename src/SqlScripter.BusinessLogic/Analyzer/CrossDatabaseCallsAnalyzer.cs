@@ -7,7 +7,7 @@ namespace SqlScripter.BusinessLogic.Analyzer
     /// <summary>The calls between the databases of a server, from their code and from its trace.</summary>
     public class CrossDatabaseCallsAnalyzer
     {
-        public void GenerateDependendyFiles(Server server, string prefix, string dbName, bool full, TraceAnalyzer traceAnalyzer, bool groupUnusedDbs)
+        public void GenerateDependencyFiles(Server server, string prefix, string dbName, bool full, TraceAnalyzer traceAnalyzer, bool groupUnusedDbs)
         {
             var calls = server.Databases.Values
                 .SelectMany(called => called.CrossDbCalls.Where(t => !t.Key.Equals(called.Name, StringComparison.OrdinalIgnoreCase)).Select(t => (caller: t.Key, called: called.Name, calls: t.Value)))

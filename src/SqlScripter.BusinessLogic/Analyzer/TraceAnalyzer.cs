@@ -47,7 +47,7 @@ namespace SqlScripter.BusinessLogic.Analyzer
         /// Writes the graph of applications and the databases they use, weighted by Count: only dbName's where given,
         /// with the objects used where full, and with the server's databases the trace never touches grouped where groupUnusedDbs.
         /// </summary>
-        public void GenerateDependendyGraph(string file, string dbName, bool full, bool groupUnusedDbs)
+        public void GenerateDependencyGraph(string file, string dbName, bool full, bool groupUnusedDbs)
         {
             var graph = new DgmlWriter();
             AddToGraph(graph, dbName, full);
