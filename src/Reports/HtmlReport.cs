@@ -115,7 +115,7 @@ namespace SqlScripter.BusinessLogic
 			var distinctFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 			foreach (var path in keys)
 			{
-				var name = Path.GetFileNameWithoutExtension(path.Replace('\\', '/'));;
+				var name = Path.GetFileNameWithoutExtension(path.Replace('\\', '/'));
 				if (name.StartsWith("[") && name.EndsWith("]"))
 				{
 					name = name.Substring(1, name.Length - 2);
@@ -737,7 +737,7 @@ namespace SqlScripter.BusinessLogic
 			var sizeLimit = snippet.IndexOfAny(new char[] { '\n', '\r' });
 			if (sizeLimit > maxLength / 4)
 			{
-				snippet = snippet.Substring(0, sizeLimit) + "";
+				snippet = snippet.Substring(0, sizeLimit);
 			}
 			return new HighlightedText(snippet, highlightText);
 		}

@@ -11,21 +11,11 @@ public static class AssemblyVersionHelper
     public static string GetVersionBanner()
     {
 
-        Assembly display_assembly = Assembly.GetExecutingAssembly();
-        Version v = display_assembly.GetName().Version;
-        string name = display_assembly.GetName().Name;
-        
-        object auxCompany = null;
-        System.Object[] attributes = display_assembly.GetCustomAttributes(typeof(AssemblyCompanyAttribute), true);
+        Assembly assembly = Assembly.GetExecutingAssembly();
+        Version v = assembly.GetName().Version;
+        string name = assembly.GetName().Name;
+        string company = assembly.GetCustomAttribute<AssemblyCompanyAttribute>()?.Company ?? "";
 
-        if (attributes.Length > 0)
-        {
-            auxCompany = attributes[0];
-        }
-
-        string auxCompanyVal = ((AssemblyCompanyAttribute)auxCompany)?.Company ?? "";
-        string strVersion = string.Format(CultureInfo.InvariantCulture,$"{name} v{v.Major}.{v.Minor}.{v.Revision}.{v.Build} - {auxCompanyVal}");
-
-        return strVersion;
+        return string.Format(CultureInfo.InvariantCulture,$"{name} v{v.Major}.{v.Minor}.{v.Revision}.{v.Build} - {company}");
     }
 }
